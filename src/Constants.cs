@@ -1,0 +1,8 @@
+namespace QuanoDex
+{
+    public static class Constants
+    {
+        public const string cAppName = "QuanoDex";
+        public static frmProgress frmProgress = null;
+    }
+}
