@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 exe=src/bin/Debug/net48/QuanoDex.exe
 if [ ! -f "$exe" ] || [ -n "$(find src stubs -newer "$exe" \( -name '*.cs' -o -name '*.csproj' -o -name '*.resx' \) | head -1)" ]; then
-  dotnet build src/QuanoDex.csproj -v q -nologo
+  dotnet build src/QuanoDex.csproj -v q -nologo -clp:ErrorsOnly
 fi
 free_port() { /usr/bin/python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1",0)); print(s.getsockname()[1])'; }
 shop_port=$(free_port); orders_port=$(free_port); ftp_port=$(free_port)

@@ -726,12 +726,13 @@ namespace QuanoDex
                                         EndDate = hashEndDate[ProductID].ToString();
 
                                     // Both bounds are inclusive. The dates were cut to yyyy-MM-dd,
-                                    // so they parse as local midnight. A discount therefore begins
-                                    // at the start of its start day and stops once its end day
-                                    // begins. With neither date set, no discount is applied.
+                                    // so they parse as local midnight, and the end is compared
+                                    // with today's date: a discount runs from the start of its
+                                    // start day to the end of its end day. With neither date set,
+                                    // no discount is applied.
                                     if (!string.IsNullOrEmpty(EndDate) && !string.IsNullOrEmpty(StartDate))
                                     {
-                                        if (DateTime.Parse(StartDate) <= DateTime.Now && DateTime.Now <= DateTime.Parse(EndDate))
+                                        if (DateTime.Parse(StartDate) <= DateTime.Now && DateTime.Now.Date <= DateTime.Parse(EndDate))
                                         {
                                             needAppliedDiscount = true;
                                         }
@@ -745,7 +746,7 @@ namespace QuanoDex
                                     }
                                     else if (!string.IsNullOrEmpty(EndDate))
                                     {
-                                        if (DateTime.Now <= DateTime.Parse(EndDate))
+                                        if (DateTime.Now.Date <= DateTime.Parse(EndDate))
                                         {
                                             needAppliedDiscount = true;
                                         }
@@ -1578,6 +1579,9 @@ namespace QuanoDex
             // thr is null when no import has run. Abort then throws, and the empty catch swallows
             // it.
             try { thr.Abort(); } catch { }
+            // Application.Exit raises FormClosing again on this form; unhooking first keeps that
+            // from recursing.
+            this.FormClosing -= this.frmMain_FormClosing;
             try { Application.Exit(); } catch { }
         }
 

@@ -2,6 +2,7 @@
 // services, filters and list result that QuanoDex calls, talking JSON to a shop's Admin REST API.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -43,7 +44,7 @@ namespace ShopifySharp
             string query = filter == null ? "" : string.Join("&", filter.ToParameters().Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
             using (var response = await SendAsync(HttpMethod.Get, resource + ".json" + (query == "" ? "" : "?" + query), null))
             {
-                JObject body = JObject.Parse(await response.Content.ReadAsStringAsync());
+                JObject body = await ReadAsync(response);
                 string key = resource.Substring(resource.LastIndexOf('/') + 1);
                 string nextPageInfo = null;
                 if (response.Headers.TryGetValues("Link", out var links))
@@ -60,7 +61,16 @@ namespace ShopifySharp
             var content = new JObject { [key] = JObject.FromObject(entity, serializer) };
             using (var response = await SendAsync(HttpMethod.Post, resource + ".json", new StringContent(content.ToString(), Encoding.UTF8, "application/json")))
             {
-                return JObject.Parse(await response.Content.ReadAsStringAsync())[key].ToObject<T>(serializer);
+                return (await ReadAsync(response))[key].ToObject<T>(serializer);
+            }
+        }
+
+        /// <summary>Reads a JSON body with its dates left as text, so a date keeps its own offset.</summary>
+        private static async Task<JObject> ReadAsync(HttpResponseMessage response)
+        {
+            using (var reader = new JsonTextReader(new StringReader(await response.Content.ReadAsStringAsync())) { DateParseHandling = DateParseHandling.None })
+            {
+                return JObject.Load(reader);
             }
         }
 
