@@ -45,9 +45,8 @@ namespace QuanoDex
             {
                 Settings1.Default.Reload();
                 Hashtable ht = new Hashtable();
-                // Only listImportFile is reset here, so listSortName keeps names from earlier
-                // calls on the same instance.
                 listImportFile = new List<string>();
+                listSortName = new List<string>();
                 string[] files = GetFileList(URL, User, Pass, Folder);
                 // GetFileList returns null when listing fails, which leaves both lists empty for
                 // this call.

@@ -31,7 +31,7 @@ namespace QuanoDex.Tests
             Start("/usr/bin/python3", $"{Path.Combine(Stubs, "shopify_server.py")} {ShopPort} {Token} {shopFile}", ShopPort);
             Start("/usr/bin/python3", $"{Path.Combine(Stubs, "weborders_server.py")} {OrdersPort} {ordersFile}", OrdersPort);
             Start("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p {FtpPort} -u {User} -P {Pass} -d {FtpDir} -w", FtpPort);
-            if (sftp) Start("rclone", $"serve sftp {SftpDir} --addr 127.0.0.1:22 --user {User} --pass {Pass}", 22);
+            if (sftp) Start("rclone", $"serve sftp {SftpDir} --addr 127.0.0.1:22 --dir-cache-time 0s --user {User} --pass {Pass}", 22);
         }
 
         public string ShopUrl => "http://127.0.0.1:" + ShopPort;
