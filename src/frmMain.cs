@@ -1020,7 +1020,7 @@ namespace QuanoDex
                             // previous one began, rounded up to the next tick.
                             if (DateTime.Now >= StartedTime.AddHours(duration))
                             {
-                                isAutoSynced = true;
+                                isAuto = true;
                                 // Export runs before import. Each catches its own errors, so the
                                 // import still runs after a failed export.
                                 await ExportData();
@@ -1033,7 +1033,7 @@ namespace QuanoDex
                             int duration = int.Parse(Settings1.Default.EveryDuration);
                             if (DateTime.Now >= StartedTime.AddMinutes(duration))
                             {
-                                isAutoSynced = true;
+                                isAuto = true;
                                 await ExportData();
                                 await ImportSO();
                                 StartedTime = DateTime.Now;
@@ -1047,7 +1047,7 @@ namespace QuanoDex
                         // lands inside that minute.
                         if (DateTime.Now.ToString("HH:mm") == Settings1.Default.SpecificTime1 || DateTime.Now.ToString("HH:mm") == Settings1.Default.SpecificTime2)
                         {
-                            isAutoSynced = true;
+                            isAuto = true;
                             await ExportData();
                             await ImportSO();
                             StartedTime = DateTime.Now;
