@@ -19,11 +19,14 @@ namespace QuanoDex.Tests
         public const string Token = "test-token", User = "partner", Pass = "partnerpass";
         public static readonly string Stubs = FindStubs();
         public readonly int ShopPort = FreePort(), OrdersPort = FreePort(), FtpPort = FreePort();
-        public readonly string FtpDir = NewFolder(), SftpDir = NewFolder();
         private readonly List<Process> processes = new List<Process>();
+        private readonly List<string> folders = new List<string>();
+        public readonly string FtpDir, SftpDir;
 
         public Servers(string shopJson = null, string ordersXml = null, bool sftp = false)
         {
+            FtpDir = NewFolder();
+            SftpDir = NewFolder();
             string shopFile = Path.Combine(NewFolder(), "shop.json");
             File.WriteAllText(shopFile, shopJson ?? File.ReadAllText(Path.Combine(Stubs, "shop.json")));
             string ordersFile = Path.ChangeExtension(shopFile, ".xml");
@@ -83,6 +86,7 @@ namespace QuanoDex.Tests
             {
                 try { process.Kill(); process.WaitForExit(5000); } catch { }
             }
+            foreach (var folder in folders) Directory.Delete(folder, true);
         }
 
         private static int FreePort()
@@ -94,7 +98,11 @@ namespace QuanoDex.Tests
             return port;
         }
 
-        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "quanodex-" + Path.GetRandomFileName())).FullName;
+        private string NewFolder()
+        {
+            folders.Add(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "quanodex-" + Path.GetRandomFileName())).FullName);
+            return folders[folders.Count - 1];
+        }
 
         private static string FindStubs()
         {

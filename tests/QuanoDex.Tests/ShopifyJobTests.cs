@@ -48,7 +48,7 @@ namespace QuanoDex.Tests
                 Assert.StartsWith("Connection Failed: ", Assert.Single(messages));
                 Assert.Contains("401", messages[0]);
 
-                Ui.Get<TextBox>(form, "txtAPIURL").Text = $"http://127.0.0.1:{servers.FtpPort + 1}/orders";
+                Ui.Get<TextBox>(form, "txtAPIURL").Text = "http://127.0.0.1:1/orders";
                 messages = Ui.Run(form, "button1_Click_1", m => m.Count > 0);
                 Assert.Contains("Connection refused", Assert.Single(messages));
 
