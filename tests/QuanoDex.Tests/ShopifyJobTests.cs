@@ -76,9 +76,9 @@ namespace QuanoDex.Tests
                 string[] expected =
                 {
                     "TRS-9\tAC-TR-9\tAcme Running\tTrail Runner Shoe\t\t89.99\t71.992\t2026-01-01\t2099-12-31\t\t\t7\tMain Store||5|||Warehouse||2|||\t\t\t\t1\t1\t012345678905\t111111111111\t",
-                    "TRS-10\tAC-TR\tAcme Running\tTrail Runner Shoe\t\t89.99\t71.992\t2026-01-01\t2099-12-31\t\t\t4\tMain Store||4|||\t\t\t\t1\t1\t012345678912\t111111111111\t",
+                    "TRS-10\tAC-TR\tAcme Running\tTrail Runner Shoe\t\t89.99\t71.992\t2026-01-01\t2099-12-31\t\t\t4\tMain Store||4|||\t\t\t\t1\t1\t012345678912\t012345678929\t",
                     "WHS-1\t\tKnit Co\tWool Hiking Sock\t\t14.50\t9.50\t2026-01-01\t\t\t\t20\tMain Store||12|||Warehouse||8|||\t\t\t\t1\t1\t\t00012345000019\t",
-                    "CL-200\t\t\tCamp Lantern\t\t40.00\t40.00\t\t\t\t\t3\tWarehouse||3|||\t\t\t\t0\t0\t098765432109\t\t",
+                    "CL-200\t\t\tCamp Lantern\t\t40.00\t40.00\t\t\t\t\t3\tWarehouse||3|||\t\t\t\t0\t0\t098765432109\t00098765432109\t",
                     "WB-750\t\t\tWater Bottle\t\t25.00\t20.00\t2026-01-01\t\t\t\t0\tMain Store||0|||\t\t\t\t1\t1\t\t\t",
                 };
                 Assert.Equal(expected, File.ReadAllLines(InvTxt));
