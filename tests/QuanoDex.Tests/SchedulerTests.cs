@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -133,8 +132,7 @@ namespace QuanoDex.Tests
             {
                 servers.SaveSettings();
                 var form = Ui.Open();
-                var import = (Task)typeof(frmMain).GetMethod("ImportSO", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-                Ui.Run(form, null, m => import.IsCompleted);
+                Ui.RunTask(form, "ImportSO");
 
                 Ui.Run(form, "btnClose_Click", m => form.IsDisposed, 10);
 

@@ -3,9 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -182,8 +180,7 @@ namespace QuanoDex.Tests
                 servers.SaveSettings();
                 using (var form = Ui.Open())
                 {
-                    var export = (Task)typeof(frmMain).GetMethod("ExportItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-                    Ui.Run(form, null, m => export.IsCompleted);
+                    Ui.RunTask(form, "ExportItem");
                 }
             }
             // start only, end only (last day), both (last day), ended, not started, both dates open

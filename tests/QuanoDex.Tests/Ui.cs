@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -39,7 +41,7 @@ namespace QuanoDex.Tests
             var closer = new System.Windows.Forms.Timer { Interval = 100 };
             closer.Tick += (s, e) =>
             {
-                foreach (Form open in new List<Form>(Application.OpenForms.Cast()))
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
                 {
                     FieldInfo text = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (text != null && open.Visible)
@@ -70,9 +72,11 @@ namespace QuanoDex.Tests
             return messages;
         }
 
-        static IEnumerable<Form> Cast(this FormCollection forms)
+        /// <summary>Starts one of frmMain's private tasks, such as ExportItem, and pumps until it ends; returns the texts of the message boxes it showed.</summary>
+        public static List<string> RunTask(Form form, string method)
         {
-            foreach (Form form in forms) yield return form;
+            var task = (Task)typeof(frmMain).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            return Run(form, null, m => task.IsCompleted);
         }
     }
 }
