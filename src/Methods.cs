@@ -215,7 +215,7 @@ namespace QuanoDex
                 ftpWebRequest.KeepAlive = false;
                 ftpWebRequest.Method = WebRequestMethods.Ftp.MakeDirectory;
                 FtpWebResponse response = (FtpWebResponse)ftpWebRequest.GetResponse();
-
+                response.Close();
             }
             catch
             {
@@ -237,6 +237,7 @@ namespace QuanoDex
                 ftpWebRequest.KeepAlive = false;
                 ftpWebRequest.Method = WebRequestMethods.Ftp.DeleteFile;
                 FtpWebResponse response = (FtpWebResponse)ftpWebRequest.GetResponse();
+                response.Close();
                 return true;
             }
             catch (Exception ex)

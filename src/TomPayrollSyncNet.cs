@@ -95,10 +95,19 @@ namespace QuanoDex
                         sftp.Delete(oldFile);
                 }
                 catch { }
-                sftp.Put(path, toPath);
-                sftp.Close();
+                try
+                {
+                    sftp.Put(path, toPath);
+                }
+                finally
+                {
+                    sftp.Close();
+                }
             }
-            catch { }
+            catch(Exception ex)
+            {
+                RalriLio.Logs.Log.Add(ex);
+            }
         }
         /// <summary>
         /// Same as MoveFile but targets "historyLog" and deletes the local file only after the
@@ -124,15 +133,24 @@ namespace QuanoDex
                         sftp.Delete(oldFile);
                 }
                 catch { }
-                sftp.Put(path, toPath);
-                sftp.Close();
+                try
+                {
+                    sftp.Put(path, toPath);
+                }
+                finally
+                {
+                    sftp.Close();
+                }
                 try
                 {
                     System.IO.File.Delete(path);
                 }
                 catch { }
             }
-            catch { }
+            catch(Exception ex)
+            {
+                RalriLio.Logs.Log.Add(ex);
+            }
         }
         /// <summary>
         /// Downloads every file listed in the remote root into the application-data folder; a
@@ -168,10 +186,16 @@ namespace QuanoDex
                     if (!IsInsideFolder(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), file))
                         continue;
                     string a = "";
-                    sftp.Get("/" + a + file, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
-                    // A failing Get throws to the outer catch, so files after it are not fetched
-                    // and the session stays open.
-                    listImportFile.Add(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
+                    // A failing Get is logged and that file skipped; the others are still fetched.
+                    try
+                    {
+                        sftp.Get("/" + a + file, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
+                        listImportFile.Add(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
+                    }
+                    catch (Exception ex)
+                    {
+                        RalriLio.Logs.Log.Add(ex);
+                    }
                 }
                 
                 sftp.Close();

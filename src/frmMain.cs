@@ -542,6 +542,9 @@ namespace QuanoDex
                                     {
                                         Exception exxp = eex;
                                         Log.Add(exxp);
+                                        // A page that fails twice ends the export as a failed
+                                        // first page does, rather than reading the last page again.
+                                        throw;
                                     }
                                     Log.Add(exp);
                                 }
@@ -553,6 +556,9 @@ namespace QuanoDex
                                 for (int k = 0; k < inventoryLevels.Count; k++)
                                 {
                                     var InventoryID = inventoryLevels[k].InventoryItemId.Value;
+                                    // An untracked item has no available quantity and adds
+                                    // nothing, like a location with no level.
+                                    if (inventoryLevels[k].Available == null) continue;
                                     var quantity = inventoryLevels[k].Available.Value;
                                     string qtyString = "";
                                     if (hashQuantityPerLocation[InventoryID] != null)
@@ -1000,10 +1006,12 @@ namespace QuanoDex
         /// <summary>
         /// Fires every 60 s (timer Interval 60000). Settings are reloaded each tick, so saved
         /// changes apply on the next tick. A missing setting throws on ToLower; the exception is
-        /// logged and that tick does nothing.
+        /// logged and that tick does nothing. The timer stops while a tick runs, so a run longer
+        /// than the interval is not started again over itself.
         /// </summary>
         private async void timer1_Tick(object sender, EventArgs e)
         {
+            timer1.Enabled = false;
             try
             {
                 Settings1.Default.Reload();
@@ -1060,6 +1068,7 @@ namespace QuanoDex
             {                
                 Log.Add(ex);
             }
+            timer1.Enabled = true;
         }
 
         int totalImport = 0;
@@ -1140,7 +1149,7 @@ namespace QuanoDex
                                     bool hasGTIN1 = false;
                                     string GTIN1 = listProduct[i].Variants.ElementAt(ii).Barcode;
                                     string Sku = listProduct[i].Variants.ElementAt(ii).SKU;
-                                    hashItem[Sku] = ID;
+                                    if (!string.IsNullOrEmpty(Sku)) hashItem[Sku] = ID;
                                     var metaFieldService = new ShopifySharp.MetaFieldService(URL, tToken);
                                     try
                                     {
@@ -1162,10 +1171,9 @@ namespace QuanoDex
                                             }
                                         }
                                         // The barcode is replaced by a upc or gtin2 metafield when
-                                        // one exists. A null key throws in Hashtable and lands in
-                                        // the empty catch, leaving that variant unindexed by
-                                        // barcode.
-                                        hashItem[GTIN1] = ID;
+                                        // one exists. An empty SKU or barcode is not indexed, so
+                                        // an order item without a Upc or Code matches nothing.
+                                        if (!string.IsNullOrEmpty(GTIN1)) hashItem[GTIN1] = ID;
                                     }
                                     catch
                                     {
@@ -1179,7 +1187,10 @@ namespace QuanoDex
                 }
                 catch (Exception ex)
                 {
-
+                    // A failed product listing ends the import before any order is created, so no
+                    // order goes in without its items.
+                    Log.Add(ex);
+                    throw;
                 }
 
                 Hashtable hashCustomer = new Hashtable();
@@ -1225,7 +1236,9 @@ namespace QuanoDex
                 }
                 catch (Exception ex)
                 {
-
+                    // Likewise for customers, so none is created a second time.
+                    Log.Add(ex);
+                    throw;
                 }
 
                 Settings1.Default.Save();
@@ -1425,7 +1438,7 @@ namespace QuanoDex
                                         if (!string.IsNullOrEmpty(shopifyID))
                                         {
                                             var item = new ShopifySharp.LineItem();
-                                            item.Id = long.Parse(shopifyID);
+                                            item.ProductId = long.Parse(shopifyID);
                                             // Price and Quantity must parse. A failure throws into
                                             // the catch below and ends the import for the
                                             // remaining orders.
@@ -1537,6 +1550,8 @@ namespace QuanoDex
             {
                 Exception exp = ex;
                 Log.Add(exp);
+                // A failed listing comes here, past the Abort above.
+                thr.Abort();
             }
         }
 

@@ -87,6 +87,7 @@ namespace ShopifySharp
     public class LineItem
     {
         public long? Id { get; set; }
+        public long? ProductId { get; set; }
         public string Title { get; set; }
         public string Name { get; set; }
         public decimal? Price { get; set; }

@@ -94,8 +94,12 @@ namespace QuanoDex.Tests
                     Assert.Empty(Ui.Run(form, "timer1_Tick", m => false, 2));
                     Assert.False(File.Exists(Path.Combine(servers.FtpDir, "catsync.zip")));
 
+                    // The timer itself ticks, every 100 ms: the run, far longer, is not started again
+                    // over itself.
+                    Ui.Get<Timer>(form, "timer1").Interval = 100;
                     SetStartedTime(DateTime.Now.AddMinutes(-1));
-                    var messages = Ui.Run(form, "timer1_Tick", m => m.Contains(ImportDone));
+                    var messages = Ui.Run(form, null, m => m.Contains(ImportDone));
+                    messages.AddRange(Ui.Run(form, null, m => false, 3));
 
                     Assert.Equal(new[] { ImportDone }, messages);
                     Assert.True(File.Exists(Path.Combine(servers.FtpDir, "catsync.zip")));

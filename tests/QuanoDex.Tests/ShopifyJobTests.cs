@@ -77,7 +77,7 @@ namespace QuanoDex.Tests
                     "TRS-10\tAC-TR\tAcme Running\tTrail Runner Shoe\t\t89.99\t71.992\t2026-01-01\t2099-12-31\t\t\t4\tMain Store||4|||\t\t\t\t1\t1\t012345678912\t012345678929\t",
                     "WHS-1\t\tKnit Co\tWool Hiking Sock\t\t14.50\t9.50\t2026-01-01\t\t\t\t20\tMain Store||12|||Warehouse||8|||\t\t\t\t1\t1\t\t00012345000019\t",
                     "CL-200\t\t\tCamp Lantern\t\t40.00\t40.00\t\t\t\t\t3\tWarehouse||3|||\t\t\t\t0\t0\t098765432109\t00098765432109\t",
-                    "WB-750\t\t\tWater Bottle\t\t25.00\t20.00\t2026-01-01\t\t\t\t0\tMain Store||0|||\t\t\t\t1\t1\t\t\t",
+                    "WB-750\t\t\tWater Bottle\t\t25.00\t20.00\t2026-01-01\t\t\t\t0\t\t\t\t\t1\t1\t\t\t",
                 };
                 Assert.Equal(expected, File.ReadAllLines(InvTxt));
                 using (var zip = ZipFile.OpenRead(Path.Combine(servers.FtpDir, "catsync.zip")))
@@ -123,7 +123,7 @@ namespace QuanoDex.Tests
                     JToken ann = orders[0], cara1 = orders[1], cara2 = orders[2];
                     Assert.Equal(701, (long)ann["customer"]["id"]);
                     Assert.Equal("Leave at the back door\n\rann.lee@example.com\n\rVisa\n\rUPS Ground", (string)ann["note"]);
-                    Assert.Equal(new long[] { 101, 102 }, ann["line_items"].Select(i => (long)i["id"]));
+                    Assert.Equal(new long[] { 101, 102 }, ann["line_items"].Select(i => (long)i["product_id"]));
                     Assert.Equal(new[] { 2, 3 }, ann["line_items"].Select(i => (int)i["quantity"]));
                     Assert.Equal(new[] { true, false }, ann["line_items"].Select(i => (bool)i["taxable"]));
                     Assert.Equal(9.95m, (decimal)ann["shipping_lines"][0]["price"]);
@@ -138,7 +138,7 @@ namespace QuanoDex.Tests
                     long caraId = (long)Assert.Single(created)["id"];
                     Assert.Equal(caraId, (long)cara1["customer"]["id"]);
                     Assert.Equal(caraId, (long)cara2["customer"]["id"]);
-                    Assert.Equal(new long[] { 103 }, cara1["line_items"].Select(i => (long)i["id"]));
+                    Assert.Equal(new long[] { 103 }, cara1["line_items"].Select(i => (long)i["product_id"]));
                     Assert.Equal(5.00m, (decimal)cara1["total_discounts"]);
                     Assert.Equal(1250.00m, (decimal)cara2["subtotal_price"]);
 
@@ -150,18 +150,25 @@ namespace QuanoDex.Tests
         }
 
         [Fact]
-        public void ItemsMatchByUpcBeforeCode()
+        public void ItemsMatchByUpcBeforeCodeAndNeverByAnEmptySkuOrBarcode()
         {
             string order = File.ReadAllText(Path.Combine(Servers.Stubs, "weborders.xml"));
             // The sock's Code with the lantern's barcode as Upc: the Upc wins.
             order = order.Replace("<Code>WHS-1</Code><Mpn></Mpn>", "<Code>WHS-1</Code><Mpn></Mpn><Upc>098765432109</Upc>");
-            using (var servers = new Servers(ordersXml: order))
+            // A variant with no SKU comes before the other products, and the sock's barcode is
+            // empty: the water bottle, ordered without a Upc, is still found by its Code.
+            var shop = JObject.Parse(File.ReadAllText(Path.Combine(Servers.Stubs, "shop.json")));
+            shop["products"][0]["variants"][1]["sku"] = null;
+            shop["products"][1]["variants"][0]["barcode"] = "";
+            using (var servers = new Servers(shop.ToString(), order))
             {
                 servers.SaveSettings();
                 using (var form = Ui.Open())
                 {
                     Ui.Run(form, "btnImportSO_Click", m => m.Count == 2);
-                    Assert.Equal(new long[] { 101, 103 }, servers.Shop("orders")[0]["line_items"].Select(i => (long)i["id"]));
+                    var orders = servers.Shop("orders");
+                    Assert.Equal(new long[] { 101, 103 }, orders[0]["line_items"].Select(i => (long)i["product_id"]));
+                    Assert.Equal(new long[] { 104 }, orders[2]["line_items"].Select(i => (long)i["product_id"]));
                 }
             }
         }
