@@ -1188,8 +1188,7 @@ namespace QuanoDex
                 catch (Exception ex)
                 {
                     // A failed product listing ends the import before any order is created, so no
-                    // order goes in without its items.
-                    Log.Add(ex);
+                    // order goes in without its items. The outer catch logs it.
                     throw;
                 }
 
@@ -1237,7 +1236,6 @@ namespace QuanoDex
                 catch (Exception ex)
                 {
                     // Likewise for customers, so none is created a second time.
-                    Log.Add(ex);
                     throw;
                 }
 
