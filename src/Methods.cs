@@ -44,7 +44,6 @@ namespace QuanoDex
             try
             {
                 Settings1.Default.Reload();
-                Hashtable ht = new Hashtable();
                 listImportFile = new List<string>();
                 listSortName = new List<string>();
                 string[] files = GetFileList(URL, User, Pass, Folder);
@@ -55,7 +54,7 @@ namespace QuanoDex
                     Boolean flg = false;
                     for (int i = 0; i < files.Length; i++)
                     {
-                        flg = DownloadFileUsingWebClient(URL, User, Pass, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), files[i].ToString(), Folder);
+                        flg = DownloadFileUsingWebClient(URL, User, Pass, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), files[i], Folder);
                         if (flg)
                         {
                             listImportFile.Add(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + files[i]);
@@ -63,11 +62,11 @@ namespace QuanoDex
                         }
                         else
                         {
-                            flg = DownloadFileUsingWebClient(URL, User, Pass, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), files[i].ToString(), Folder);
+                            flg = DownloadFileUsingWebClient(URL, User, Pass, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), files[i], Folder);
                             if (flg)
                             {
                                 listImportFile.Add(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + files[i]);
-                                listSortName.Add(files[i].ToString());
+                                listSortName.Add(files[i]);
                             }
                         }
                     }
@@ -135,7 +134,7 @@ namespace QuanoDex
                 WebClient webClient = new WebClient();
                 webClient.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
                 if (!string.IsNullOrEmpty(folderPath)) folderPath = "/" + folderPath;
-                byte[] fileData = webClient.UploadFile("ftp://" + ftpServerIP + folderPath + "/catsync.zip", filePath);
+                webClient.UploadFile("ftp://" + ftpServerIP + folderPath + "/catsync.zip", filePath);
                 webClient.Dispose();
                 
                 return true;
@@ -192,7 +191,6 @@ namespace QuanoDex
             }
             catch (WebException ex)
             {
-                string status = (ex.Response as FtpWebResponse)?.StatusDescription;
                 RalriLio.Logs.Log.Add(ex);
                 downloadFiles = null;
             }

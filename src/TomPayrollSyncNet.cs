@@ -185,11 +185,10 @@ namespace QuanoDex
                     // written.
                     if (!IsInsideFolder(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), file))
                         continue;
-                    string a = "";
                     // A failing Get is logged and that file skipped; the others are still fetched.
                     try
                     {
-                        sftp.Get("/" + a + file, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
+                        sftp.Get("/" + file, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
                         listImportFile.Add(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + file);
                     }
                     catch (Exception ex)

@@ -163,7 +163,6 @@ namespace QuanoDex
         
         private void btnConnectFTP_Click(object sender, EventArgs e)
         {            
-            bool connected = true;
             try
             {
                 string[] isConnected = this.GetFileList(txtFTPServer.Text, txtUserFTP.Text, txtPassFTP.Text, "");
@@ -228,7 +227,6 @@ namespace QuanoDex
             }
             catch (WebException ex)
             {
-                String status = (ex.Response as FtpWebResponse)?.StatusDescription;
                 Log.Add(ex);
                 downloadFiles = null;
             }
@@ -540,8 +538,7 @@ namespace QuanoDex
                                     }
                                     catch(Exception eex)
                                     {
-                                        Exception exxp = eex;
-                                        Log.Add(exxp);
+                                        Log.Add(eex);
                                         // A page that fails twice ends the export as a failed
                                         // first page does, rather than reading the last page again.
                                         throw;
@@ -579,8 +576,7 @@ namespace QuanoDex
                             }
                             catch (Exception ex)
                             {
-                                Exception exp = ex;
-                                Log.Add(exp);
+                                Log.Add(ex);
                             }
                         }
 
@@ -763,8 +759,7 @@ namespace QuanoDex
                                     // price.
                                     if (needAppliedDiscount)
                                     {
-                                        decimal dDiscount;
-                                        dDiscount = new decimal();
+                                        decimal dDiscount = 0;
                                         // A fixed-amount entry takes precedence over a percentage
                                         // entry when the same product has both. The rule value is
                                         // negated, so a rule stored as -10 on a price of 50.00
@@ -872,8 +867,7 @@ namespace QuanoDex
                                     }
                                     catch (Exception ex)
                                     {
-                                        Exception exp = ex;
-                                        Log.Add(exp);
+                                        Log.Add(ex);
                                     }
 
                                     string retLine = "";
@@ -942,8 +936,7 @@ namespace QuanoDex
                 }
                 catch (Exception ex)
                 {
-                    Exception exp = ex;
-                    Log.Add(exp);
+                    Log.Add(ex);
                 }
 
                 // This sits after the inner catch, so rows written before a failure are flushed
@@ -953,8 +946,7 @@ namespace QuanoDex
             }
             catch (Exception ex)
             {
-                Exception exp = ex;
-                Log.Add(exp);
+                Log.Add(ex);
             }
         }        
         private void btnClose_Click(object sender, EventArgs e)
@@ -1185,7 +1177,7 @@ namespace QuanoDex
                         }                        
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
                     // A failed product listing ends the import before any order is created, so no
                     // order goes in without its items. The outer catch logs it.
@@ -1233,7 +1225,7 @@ namespace QuanoDex
                         }
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
                     // Likewise for customers, so none is created a second time.
                     throw;
@@ -1249,14 +1241,12 @@ namespace QuanoDex
                         try
                         {
                             string URI = Settings1.Default.APIURL;
-                            string returnString = wc.DownloadString(URI);
-                            result = returnString;
+                            result = wc.DownloadString(URI);
                             Log.Add(result);
                         }
                         catch (Exception ex)
                         {
-                            Exception exp = ex;
-                            Log.Add(exp);
+                            Log.Add(ex);
                             result = "";
                         }                        
                     }
@@ -1505,13 +1495,11 @@ namespace QuanoDex
                                             try
                                             {
                                                 string URI = Settings1.Default.OrderStatusURL + $"{OrderID}";
-                                                string returnString = wc.DownloadString(URI);
-                                                result = returnString;
+                                                result = wc.DownloadString(URI);
                                             }
                                             catch (Exception ex)
                                             {
-                                                Exception exp = ex;
-                                                Log.Add(exp);
+                                                Log.Add(ex);
                                                 result = "";
                                             }
                                         }
@@ -1527,8 +1515,7 @@ namespace QuanoDex
                 }
                 catch (Exception ex)
                 {
-                    Exception exp = ex;
-                    Log.Add(exp);
+                    Log.Add(ex);
                 }
 
                 thr.Abort();
@@ -1546,8 +1533,7 @@ namespace QuanoDex
             }
             catch (Exception ex)
             {
-                Exception exp = ex;
-                Log.Add(exp);
+                Log.Add(ex);
                 // A failed listing comes here, past the Abort above.
                 thr.Abort();
             }
@@ -1565,8 +1551,7 @@ namespace QuanoDex
                 try
                 {
                     string URI = txtAPIURL.Text;
-                    string returnString = wc.DownloadString(URI);
-                    result = returnString;
+                    result = wc.DownloadString(URI);
                     if (result.Contains("NumberOfOrders"))
                     {
                         MessageBox.Show("Shopify Connected Successfully");
