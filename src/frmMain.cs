@@ -134,14 +134,14 @@ namespace QuanoDex
                 if (!tURL.EndsWith("/")) tURL += "/";
                 tURL += "api";
 
-                var inventoryItemService = new ShopifySharp.ProductService(tURL, txtToken.Text);
-                var inventoryItemListFilter = new ShopifySharp.Filters.ProductListFilter() { Limit = 100 };
+                var productService = new ShopifySharp.ProductService(tURL, txtToken.Text);
+                var productListFilter = new ShopifySharp.Filters.ProductListFilter() { Limit = 100 };
 
-                var listResult = await inventoryItemService.ListAsync(inventoryItemListFilter,false);
+                var listResult = await productService.ListAsync(productListFilter,false);
                 var listProduct = listResult.Items.ToList();                
-                var LastItemName = listProduct[0].Title;
+                var FirstItemName = listProduct[0].Title;
 
-                if (!string.IsNullOrEmpty(LastItemName))
+                if (!string.IsNullOrEmpty(FirstItemName))
                 {
                     MessageBox.Show(this, "Connection Success!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     Settings1.Default.URL = txtURL.Text;
@@ -165,10 +165,10 @@ namespace QuanoDex
         {            
             try
             {
-                string[] isConnected = this.GetFileList(txtFTPServer.Text, txtUserFTP.Text, txtPassFTP.Text, "");
+                string[] files = this.GetFileList(txtFTPServer.Text, txtUserFTP.Text, txtPassFTP.Text, "");
                 // An empty but reachable root comes back as {""} and still counts as connected.
                 // Settings are saved only in this branch.
-                if (isConnected != null && isConnected.Length > 0)
+                if (files != null && files.Length > 0)
                 {
                     MessageBox.Show(this, "FTP Site Connected Successfully", Constants.cAppName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     Settings1.Default.FTPServer = txtFTPServer.Text;
@@ -606,12 +606,12 @@ namespace QuanoDex
                             {
                                 for (int j = 0; j < PriceRule.EntitledCollectionIds.Count(); j++)
                                 {
-                                    var strID = PriceRule.EntitledCollectionIds.ElementAt(j);
+                                    var CollectionID = PriceRule.EntitledCollectionIds.ElementAt(j);
                                     var collectionService = new ShopifySharp.CollectionService(tURL, txtToken.Text);
-                                    var listCollections = await collectionService.ListProductsAsync(strID);
-                                    if (listCollections.Items.Count() > 0)
+                                    var listCollectionProducts = await collectionService.ListProductsAsync(CollectionID);
+                                    if (listCollectionProducts.Items.Count() > 0)
                                     {
-                                        var tlistProduct = listCollections.Items.ToList();
+                                        var tlistProduct = listCollectionProducts.Items.ToList();
                                         for (int zz = 0; zz < tlistProduct.Count; zz++)
                                         {
                                             var ProductID = tlistProduct[zz].Id.Value;
@@ -641,23 +641,23 @@ namespace QuanoDex
                             {
                                 for (int j = 0; j < PriceRule.EntitledProductIds.Count(); j++)
                                 {
-                                    var strID = PriceRule.EntitledProductIds.ElementAt(j);
-                                    hashStartDate[strID] = sStartDate;
-                                    hashEndDate[strID] = sEndDate;
+                                    var ProductID = PriceRule.EntitledProductIds.ElementAt(j);
+                                    hashStartDate[ProductID] = sStartDate;
+                                    hashEndDate[ProductID] = sEndDate;
                                     if (prType == "percentage")
                                     {
-                                        hashPercentage[strID] = prValue;
+                                        hashPercentage[ProductID] = prValue;
                                     }
                                     else
                                     {
-                                        hashFixedPrice[strID] = prValue;
+                                        hashFixedPrice[ProductID] = prValue;
                                     }
                                 }
                             }
                         }                        
                     }
 
-                    var inventoryItemService = new ShopifySharp.ProductService(tURL, txtToken.Text);
+                    var productService = new ShopifySharp.ProductService(tURL, txtToken.Text);
                     // bfirstBatch is false after the location loop while listResult is still null
                     // here. Without this reset the first pass would ask a null result for its next
                     // page and throw.
@@ -667,17 +667,17 @@ namespace QuanoDex
                     var listProduct = new System.Collections.Generic.List<ShopifySharp.Product> { };
                     while (b_continue)
                     {
-                        var inventoryItemListFilter = new ShopifySharp.Filters.ProductListFilter() { Limit = 50 };
+                        var productListFilter = new ShopifySharp.Filters.ProductListFilter() { Limit = 50 };
                         if (bfirstBatch)
                         {
-                            listResult = await inventoryItemService.ListAsync(inventoryItemListFilter, false);
+                            listResult = await productService.ListAsync(productListFilter, false);
                             listProduct = listResult.Items.ToList();
                             bfirstBatch = false;
                         }
                         else
                         {
                             var nextPage = listResult.GetNextPageFilter(50);
-                            listResult = await inventoryItemService.ListAsync(nextPage, false);
+                            listResult = await productService.ListAsync(nextPage, false);
                             listProduct = listResult.Items.ToList();
                         }
 
@@ -1096,8 +1096,8 @@ namespace QuanoDex
                 try
                 {
                     //----------------Get All productis from Shopify
-                    var inventoryItemService = new ShopifySharp.ProductService(URL, tToken);
-                    var inventoryItemListFilter = new ShopifySharp.Filters.ProductListFilter() { Limit = 100 };
+                    var productService = new ShopifySharp.ProductService(URL, tToken);
+                    var productListFilter = new ShopifySharp.Filters.ProductListFilter() { Limit = 100 };
 
                     ShopifySharp.Lists.ListResult<ShopifySharp.Product> listResult = null;
                     var listProduct = new System.Collections.Generic.List<ShopifySharp.Product> { };
@@ -1110,14 +1110,14 @@ namespace QuanoDex
                         if (bfirstBatch)
                         {
                             bfirstBatch = false;
-                            listResult = await inventoryItemService.ListAsync(inventoryItemListFilter, false);
+                            listResult = await productService.ListAsync(productListFilter, false);
                             listProduct = listResult.Items.ToList();
                             b_continue = listResult.HasNextPage;
                         }
                         else
                         {
                             var nextPage = listResult.GetNextPageFilter(100);
-                            listResult = await inventoryItemService.ListAsync(nextPage, false);
+                            listResult = await productService.ListAsync(nextPage, false);
 
                             listProduct = listResult.Items.ToList();
                             b_continue = listResult.HasNextPage;
@@ -1187,11 +1187,11 @@ namespace QuanoDex
                 Hashtable hashCustomer = new Hashtable();
                 try
                 {
-                    var inventoryItemService = new ShopifySharp.CustomerService(URL, tToken);
-                    var inventoryItemListFilter = new ShopifySharp.Filters.CustomerListFilter() { Limit = 100 };
+                    var customerService = new ShopifySharp.CustomerService(URL, tToken);
+                    var customerListFilter = new ShopifySharp.Filters.CustomerListFilter() { Limit = 100 };
 
                     ShopifySharp.Lists.ListResult<ShopifySharp.Customer> listResult = null;
-                    var listProduct = new System.Collections.Generic.List<ShopifySharp.Customer> { };
+                    var listCustomer = new System.Collections.Generic.List<ShopifySharp.Customer> { };
 
                     bool bfirstBatch = true;
                     bool b_continue = true;
@@ -1200,26 +1200,26 @@ namespace QuanoDex
                         if (bfirstBatch)
                         {
                             bfirstBatch = false;
-                            listResult = await inventoryItemService.ListAsync(inventoryItemListFilter);
-                            listProduct = listResult.Items.ToList();
+                            listResult = await customerService.ListAsync(customerListFilter);
+                            listCustomer = listResult.Items.ToList();
                             b_continue = listResult.HasNextPage;
                         }
                         else
                         {
                             var nextPage = listResult.GetNextPageFilter(100);
-                            listResult = await inventoryItemService.ListAsync(nextPage);
-                            listProduct = listResult.Items.ToList();
+                            listResult = await customerService.ListAsync(nextPage);
+                            listCustomer = listResult.Items.ToList();
                             b_continue = listResult.HasNextPage;
                         }
-                        for (int i = 0; i < listProduct.Count; i++)
+                        for (int i = 0; i < listCustomer.Count; i++)
                         {
                             // Customers without an email are skipped. Emails are lower-cased and
                             // trimmed, matching BillEmail, so the lookup ignores case and
                             // surrounding spaces.
-                            if (listProduct[i].Email != null)
+                            if (listCustomer[i].Email != null)
                             {
-                                string Email = listProduct[i].Email.ToLower().Trim();
-                                long ID = listProduct[i].Id.Value;
+                                string Email = listCustomer[i].Email.ToLower().Trim();
+                                long ID = listCustomer[i].Id.Value;
                                 hashCustomer[Email] = ID;
                             }
                         }
@@ -1317,7 +1317,7 @@ namespace QuanoDex
                                 string ShipEmail = AddressShipTo.SelectSingleNode("Email") != null ? AddressShipTo.SelectSingleNode("Email").InnerText.Trim().ToLower() : "";
                                 string ShipPhone = AddressShipTo.SelectSingleNode("Phone") != null ? AddressShipTo.SelectSingleNode("Phone").InnerText : "";
                                 string ShipCustomerName = AddressShipTo.SelectSingleNode("Name").SelectSingleNode("Full") != null ? AddressShipTo.SelectSingleNode("Name").SelectSingleNode("Full").InnerText : "";
-                                string ShipCustomerFisrtName = AddressShipTo.SelectSingleNode("Name").SelectSingleNode("First") != null ? AddressShipTo.SelectSingleNode("Name").SelectSingleNode("First").InnerText : "";
+                                string ShipCustomerFirstName = AddressShipTo.SelectSingleNode("Name").SelectSingleNode("First") != null ? AddressShipTo.SelectSingleNode("Name").SelectSingleNode("First").InnerText : "";
                                 string ShipCustomerLastName = AddressShipTo.SelectSingleNode("Name").SelectSingleNode("Last") != null ? AddressShipTo.SelectSingleNode("Name").SelectSingleNode("Last").InnerText : "";
 
                                 XmlNode AddressBillTo = Order.SelectSingleNode("AddressBillTo");
@@ -1330,7 +1330,7 @@ namespace QuanoDex
                                 string BillEmail = AddressBillTo.SelectSingleNode("Email") != null ? AddressBillTo.SelectSingleNode("Email").InnerText.Trim().ToLower() : "";
                                 string BillPhone = AddressBillTo.SelectSingleNode("Phone") != null ? AddressBillTo.SelectSingleNode("Phone").InnerText : "";
                                 string CustomerName = AddressBillTo.SelectSingleNode("Name").SelectSingleNode("Full") != null ? AddressBillTo.SelectSingleNode("Name").SelectSingleNode("Full").InnerText : "";
-                                string CustomerFisrtName = AddressBillTo.SelectSingleNode("Name").SelectSingleNode("First") != null ? AddressBillTo.SelectSingleNode("Name").SelectSingleNode("First").InnerText : "";
+                                string CustomerFirstName = AddressBillTo.SelectSingleNode("Name").SelectSingleNode("First") != null ? AddressBillTo.SelectSingleNode("Name").SelectSingleNode("First").InnerText : "";
                                 string CustomerLastName = AddressBillTo.SelectSingleNode("Name").SelectSingleNode("Last") != null ? AddressBillTo.SelectSingleNode("Name").SelectSingleNode("Last").InnerText : "";
                                 // Each pair of spaces becomes one, in a single pass: "Ann  Lee"
                                 // becomes "Ann Lee", while three spaces become two.
@@ -1342,7 +1342,7 @@ namespace QuanoDex
                                 order.BillingAddress.City = BillCity;
                                 order.BillingAddress.Zip = BillZip;
                                 order.BillingAddress.Name = CustomerName;
-                                order.BillingAddress.FirstName = CustomerFisrtName;
+                                order.BillingAddress.FirstName = CustomerFirstName;
                                 order.BillingAddress.LastName = CustomerLastName;
                                 order.BillingAddress.Province = BillState;
                                 order.BillingAddress.Country = BillCountry;
@@ -1354,7 +1354,7 @@ namespace QuanoDex
                                 order.ShippingAddress.Zip = ShipZip;
                                 // The ship-to name falls back to the billing name.
                                 order.ShippingAddress.Name = !string.IsNullOrEmpty(ShipCustomerName) ? ShipCustomerName : CustomerName;
-                                order.ShippingAddress.FirstName = ShipCustomerFisrtName;
+                                order.ShippingAddress.FirstName = ShipCustomerFirstName;
                                 order.ShippingAddress.LastName = ShipCustomerLastName;
                                 order.ShippingAddress.Province = ShipState;
                                 order.ShippingAddress.Country = ShipCountry;
@@ -1369,7 +1369,7 @@ namespace QuanoDex
                                 {
                                     var custService = new ShopifySharp.CustomerService(URL, tToken);
                                     var customer = new ShopifySharp.Customer();
-                                    customer.FirstName = CustomerFisrtName;
+                                    customer.FirstName = CustomerFirstName;
                                     customer.LastName = CustomerLastName;
                                     customer.Email = BillEmail;
                                     customer.DefaultAddress = new ShopifySharp.Address();
